@@ -105,7 +105,7 @@ public class SoundManager : MonoBehaviour
             case "Coin":
                 return sndCoin;
             case "MedalEarned":
-                return sndCoin;
+                return sndMedalEarned;
             case "Click":
                 return sndClick;
             case "SnowSlide":

@@ -181,31 +181,30 @@ public class UIController : MonoBehaviour
 		endRaceLevelSelect.gameObject.SetActive(true);
 
 		// Each button's resting scale is read before it is zeroed, so the tween grows it back to
-		// its Inspector size rather than to zero. The lambdas capture the shared variable, not its
-		// value at each step, so every callback would see its last assignment if they ran after
-		// this method returned.
+		// its Inspector size rather than to zero. Each button has its own local, as the lambdas
+		// run after this method returned.
 		Vector3 initialScale = endRaceNextRace.gameObject.transform.localScale;
 		endRaceNextRace.gameObject.transform.localScale = new Vector3(0,0,0);
 		// Delays of 0.6 to 0.9 s stagger the buttons; each then grows over 1.2 s, so all four are
 		// full size by 2.1 s.
 		DOVirtual.DelayedCall(0.6f, () => {endRaceNextRace.gameObject.transform.DOScale(initialScale, 1.2f).SetEase(Ease.OutQuart);});
 
-		initialScale = endRaceRetry.gameObject.transform.localScale;
+		Vector3 retryScale = endRaceRetry.gameObject.transform.localScale;
 		endRaceRetry.gameObject.transform.localScale = new Vector3(0,0,0);
-		DOVirtual.DelayedCall(0.7f, () => {endRaceRetry.gameObject.transform.DOScale(initialScale, 1.2f).SetEase(Ease.OutQuart);});
+		DOVirtual.DelayedCall(0.7f, () => {endRaceRetry.gameObject.transform.DOScale(retryScale, 1.2f).SetEase(Ease.OutQuart);});
 
-		initialScale = endRaceLevelSelect.gameObject.transform.localScale;
+		Vector3 levelSelectScale = endRaceLevelSelect.gameObject.transform.localScale;
 		endRaceLevelSelect.gameObject.transform.localScale = new Vector3(0,0,0);
-		DOVirtual.DelayedCall(0.8f, () => {endRaceLevelSelect.gameObject.transform.DOScale(initialScale, 1.2f).SetEase(Ease.OutQuart);});
+		DOVirtual.DelayedCall(0.8f, () => {endRaceLevelSelect.gameObject.transform.DOScale(levelSelectScale, 1.2f).SetEase(Ease.OutQuart);});
 
-		initialScale = endRaceMainMenu.gameObject.transform.localScale;
+		Vector3 mainMenuScale = endRaceMainMenu.gameObject.transform.localScale;
 		endRaceMainMenu.gameObject.transform.localScale = new Vector3(0,0,0);
-		DOVirtual.DelayedCall(0.9f, () => {endRaceMainMenu.gameObject.transform.DOScale(initialScale, 1.2f).SetEase(Ease.OutQuart);});
+		DOVirtual.DelayedCall(0.9f, () => {endRaceMainMenu.gameObject.transform.DOScale(mainMenuScale, 1.2f).SetEase(Ease.OutQuart);});
 
         // Next Race is clickable only for numbered levels below 12 whose "level<N>" PlayerPrefs
-        // int is above zero, e.g. level "3" needs "level3" > 0. int.Parse throws for "random" or
-        // "endless", so EndGame must not run after a free or endless race as written.
-        endRaceNextRace.interactable = int.Parse(PlayerPrefs.GetString("level")) < 12 && PlayerPrefs.GetInt("level"+PlayerPrefs.GetString("level")) > 0;
+        // int is above zero, e.g. level "3" needs "level3" > 0; never after a free or endless race.
+        string level = PlayerPrefs.GetString("level");
+        endRaceNextRace.interactable = level != "endless" && level != "random" && int.Parse(level) < 12 && PlayerPrefs.GetInt("level"+level) > 0;
     }
 
 	public void LevelSelect()

@@ -118,4 +118,36 @@ public class GameTests
         InOrder(output, "stop: MenuTheme", "play: RaceTheme", "one shot: Footstep", "one shot: Launch", "play: SnowSlide",
             "pause: SnowSlide", "one shot: Coin", "one shot: Boost", "one shot: SnowPileImpact", "stop: RaceTheme", "play: MenuTheme");
     }
+
+    [Fact]
+    public void FreeSlideEndsOnTheResultScreenWithNextRaceLocked()
+    {
+        // Slots 1 to 8 hold random chunks and slot 9 the end chunk, so the tenth GroundCheck is missing.
+        string output = Play(new[] { "click FreeSlide", "tap", "enter SlidingBox" }.Concat(Repeat("enter GroundCheck", 10)).Concat(new[] { "enter EndCheck", "show" }).ToArray());
+        Assert.Single(Regex.Matches(output, "no GroundCheck ahead"));
+        InOrder(output, "no GroundCheck ahead", "event: End race info", "NextRace [locked]", "RaceFinal \"00:00:");
+        Assert.DoesNotContain("exception", output);
+    }
+
+    [Fact]
+    public void EndRaceButtonsGrowBackToTheirOwnScales()
+    {
+        string output = Play("click Play", "click Level1", "tap", "enter SlidingBox", "enter GroundCheck", "enter EndCheck", "show", "wait 2.1", "show");
+        InOrder(output, "NextRace scale (0, 0, 0)\nEndRetry scale (0, 0, 0)\nEndLevelSelect scale (0, 0, 0)\nEndMainMenu scale (0, 0, 0)\n",
+            "NextRace scale (1.5, 1.5, 1)\nEndRetry\nEndLevelSelect\nEndMainMenu\n");
+    }
+
+    [Fact]
+    public void MedalEarnedPlaysItsOwnClipAndUnknownNamesTheClick()
+    {
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", prefs);
+        Program.AddScenes();
+        SceneManager.LoadScene("MainMenu");
+        Engine.RunFrame();
+        SoundManager.Instance.PlayOnce("MedalEarned");
+        SoundManager.Instance.PlayOnce("Whistle");
+        InOrder(output.ToString(), "scene: MainMenu\none shot: MedalEarned\none shot: Click\n");
+    }
 }
