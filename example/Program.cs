@@ -1,6 +1,7 @@
 // The engine's part for the scripts in src/: builds the four scenes in code, wires the buttons,
 // feeds typed input and runs the frames. The commands are listed in README.md.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -13,8 +14,9 @@ public static class Program
 {
     private const string Usage = "commands: click NAME, tap, touch X [FRAMES], key left|right [FRAMES], enter TAG, leave TAG, hit TAG, wait SECONDS, show, quit";
 
-    // The race's player, for enter, leave and hit; the object last entered.
-    private static GameObject player, lastEntered;
+    // The race's player, for enter, leave and hit, and the object last entered with each tag.
+    private static GameObject player;
+    private static readonly Dictionary<string, GameObject> lastEntered = new Dictionary<string, GameObject>();
 
     public static void Main()
     {
@@ -70,9 +72,9 @@ public static class Program
                 Reach(words[0], argument);
                 break;
             case "leave _":
-                if (lastEntered != null && lastEntered.tag == argument)
+                if (lastEntered.TryGetValue(argument, out GameObject left))
                 {
-                    player.SendMessage("OnTriggerExit", lastEntered.GetComponent<Collider>());
+                    player.SendMessage("OnTriggerExit", left.GetComponent<Collider>());
                     Frames(1, null);
                 }
                 else
@@ -134,7 +136,7 @@ public static class Program
         }
         else
         {
-            lastEntered = target;
+            lastEntered[tag] = target;
             player.SendMessage("OnTriggerEnter", target.GetComponent<Collider>());
         }
         Frames(1, null);
@@ -165,7 +167,8 @@ public static class Program
     // What every scene holds: Main, and a UIController that the scene's buttons call.
     private static UIController Common()
     {
-        player = lastEntered = null;
+        player = null;
+        lastEntered.Clear();
         Make("Main").AddComponent<Main>();
         return Make("UIController").AddComponent<UIController>();
     }

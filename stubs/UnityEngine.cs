@@ -214,7 +214,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 zero { get { return new Vector3(); } }
         public float magnitude { get { return (float)Math.Sqrt(x * x + y * y + z * z); } }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -281,7 +280,7 @@ namespace UnityEngine
     }
 
     public enum KeyCode { LeftArrow, RightArrow }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Moved, Stationary }
 
     public struct Touch
     {

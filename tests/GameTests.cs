@@ -89,6 +89,18 @@ public class GameTests
     }
 
     [Fact]
+    public void SlowerFinishesNeitherEarnNorLowerAMedal()
+    {
+        string[] race = { "click Play", "click Level1", "tap", "enter SlidingBox", "enter GroundCheck", "wait 35", "enter EndCheck", "show" };
+        string output = Play(race);
+        InOrder(output, "previous medal: 0, new medal: 0}", "NextRace [locked]", "MedalEarned \"\"");
+        File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("level1\t0", "level1\t4"));
+        output = Play(race.Select(c => c == "wait 35" ? "wait 25" : c).ToArray());
+        InOrder(output, "previous medal: 4, new medal: 4}", "NextRace scale (0, 0, 0)\n", "MedalEarned \"Congratulations!\"");
+        Assert.Contains("int\tlevel1\t4", File.ReadAllLines(prefs));
+    }
+
+    [Fact]
     public void RaceControlsSteerBoostSlowCountCoinsAndPause()
     {
         string output = Play("click Play", "click Level1", "tap", "enter SlidingBox", "touch 600 12", "show", "key left 20", "show",
