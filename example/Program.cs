@@ -32,7 +32,7 @@ public static class Program
             }
             catch (Exception e)
             {
-                Console.WriteLine("exception: " + e.GetType().Name + ": " + e.Message);
+                Debug.LogException(e);
             }
         }
         Engine.Quit();

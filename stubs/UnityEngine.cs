@@ -321,6 +321,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
+        public static void LogException(Exception exception) { Console.WriteLine("exception: " + exception.GetType().Name + ": " + exception.Message); }
     }
 
     // Kept in a text file, one "int|string TAB key TAB value" line a key, read at first use.
@@ -591,7 +592,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Console.WriteLine("exception: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message);
+                Debug.LogException(e.InnerException);
             }
         }
     }
