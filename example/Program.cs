@@ -58,6 +58,7 @@ public static class Program
                 break;
             case "tap":
                 Frames(1, () => Input.mouseDown = true);
+                Frames(1, null);
                 break;
             case "touch _":
                 float x = float.Parse(argument, CultureInfo.InvariantCulture);

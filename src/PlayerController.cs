@@ -84,6 +84,9 @@ public class PlayerController : MonoBehaviour
 
     private bool hasTricked = false;
 
+    // a click or new touch seen in Update, kept until the next physics step uses it
+    private bool tapped = false;
+
     private void Awake()
     {
         rb = GetComponent<Rigidbody>();
@@ -138,6 +141,7 @@ public class PlayerController : MonoBehaviour
     void Update()
     {
         trailCooldown -= Time.deltaTime;
+        tapped = tapped || Input.GetMouseButtonDown(0) || (Input.touchCount == 1 && Input.GetTouch(0).phase == TouchPhase.Began);
 
         if (Global.Instance.raceStarted && !Global.Instance.raceEnded)
         {
@@ -227,7 +231,7 @@ public class PlayerController : MonoBehaviour
 
         // Any click or single touch starts the race timer and hides the start hint and medal
         // targets. It only acts while raceStarted is false.
-        if (Input.GetMouseButtonDown(0) || Input.touchCount == 1)
+        if (tapped || Input.touchCount == 1)
         {
             if (!Global.Instance.raceStarted)
             {
@@ -259,8 +263,9 @@ public class PlayerController : MonoBehaviour
 
         // Before the slide begins, each new tap or click pushes the player forward and plays a
         // random footstep.
-        if (Input.GetMouseButtonDown(0) || (Input.touchCount == 1 && Input.GetTouch(0).phase == TouchPhase.Began))
+        if (tapped)
         {
+            tapped = false;
             if(!isSliding)
             {
                 moveForwards();
@@ -474,9 +479,9 @@ public class PlayerController : MonoBehaviour
             case "RemoveCam":
                 camHolder.transform.SetParent(null);
                 // The camera moves to a world point derived from velocity (SetRelative(false)) and
-                // keeps looking at the player through an endless zero-delay loop.
+                // keeps looking at the player through a zero-delay loop that ends with the player.
                 cam.transform.DOMove(rb.velocity / 3f + new Vector3(0f, 5f, 0f), 7f).SetRelative(false).SetEase(Ease.OutExpo);
-                DOVirtual.DelayedCall(0.1f,() => DOVirtual.DelayedCall(0f, () => { cam.transform.LookAt(gameObject.transform); }).SetLoops(-1));
+                DOVirtual.DelayedCall(0.1f,() => DOVirtual.DelayedCall(0f, () => { cam.transform.LookAt(gameObject.transform); }).SetLoops(-1).SetLink(gameObject));
                 // After 1.8 s the body is stopped and made kinematic so physics no longer moves it
                 // past the finish.
                 DOVirtual.DelayedCall(1.8f, () => { rb.velocity =new Vector3(0f,0f,0f); rb.isKinematic = true; });

@@ -20,6 +20,7 @@ namespace DG.Tweening
         internal Func<Vector3> getter;
         internal Action<Vector3> setter;
         internal TweenCallback onComplete;
+        internal GameObject link;
 
         // Moves the value on by dt; false once the tween is over.
         internal bool Advance(float dt)
@@ -107,6 +108,13 @@ namespace DG.Tweening
             return tween;
         }
 
+        // The tween is killed once the target leaves the scene.
+        public static T SetLink<T>(this T tween, GameObject target) where T : Tween
+        {
+            tween.link = target;
+            return tween;
+        }
+
         private static Tweener To(Func<Vector3> getter, Action<Vector3> setter, Vector3 endValue, float duration)
         {
             return TweenUpdater.Add(new Tweener { getter = getter, setter = setter, end = endValue, duration = duration });
@@ -135,7 +143,7 @@ namespace DG.Tweening
         {
             foreach (Tween tween in tweens.ToArray())
             {
-                if (!tween.Advance(Time.deltaTime))
+                if ((tween.link != null && !tween.link.inScene) || !tween.Advance(Time.deltaTime))
                 {
                     tweens.Remove(tween);
                 }
