@@ -42,7 +42,7 @@ public class ChunkSpawnerController : MonoBehaviour
         // Get the level from the PlayerPrefs
         level = PlayerPrefs.GetString("level");
         // Spawn the first chunk, always in the same position
-        GameObject chunkStart = Instantiate(chunkStartPrefab, new Vector3(0, -0.715f, 0), world.transform.rotation) as GameObject;
+        GameObject chunkStart = Instantiate(chunkStartPrefab, new Vector3(0, -0.715f, 0), world.transform.rotation);
         chunkStart.transform.SetParent(world.transform);
         chunkInstances.Add(chunkStart);
         actualChunks++;
@@ -82,7 +82,7 @@ public class ChunkSpawnerController : MonoBehaviour
     {
         // The end chunk uses the same slope as every other chunk, so chunk i sits at i steps down
         // and forward; for i = 3 that is y = -636.936, z = 636.384.
-        GameObject chunk = Instantiate(chunkEndPrefab, new Vector3(0, -212.312f * i, 212.128f * i), world.transform.rotation) as GameObject;
+        GameObject chunk = Instantiate(chunkEndPrefab, new Vector3(0, -212.312f * i, 212.128f * i), world.transform.rotation);
         chunk.transform.SetParent(world.transform);
         chunkInstances.Add(chunk);
         actualChunks++;
@@ -101,7 +101,7 @@ public class ChunkSpawnerController : MonoBehaviour
         }
         else
         {
-            GameObject chunk = Instantiate(chunkPrefabs[Random.Range(0, chunkPrefabs.Length)], new Vector3(0, -212.312f * i, 212.128f * i), world.transform.rotation) as GameObject;
+            GameObject chunk = Instantiate(chunkPrefabs[Random.Range(0, chunkPrefabs.Length)], new Vector3(0, -212.312f * i, 212.128f * i), world.transform.rotation);
             chunk.transform.SetParent(world.transform);
             chunkInstances.Add(chunk);
             actualChunks++;
@@ -110,7 +110,7 @@ public class ChunkSpawnerController : MonoBehaviour
     }
     private void spawnNonRandomChunk(int i, int chunk)
     {
-        GameObject chunkInstance = Instantiate(chunkPrefabs[chunk], new Vector3(0, -212.312f * i, 212.128f * i), world.transform.rotation) as GameObject;
+        GameObject chunkInstance = Instantiate(chunkPrefabs[chunk], new Vector3(0, -212.312f * i, 212.128f * i), world.transform.rotation);
         chunkInstance.transform.SetParent(world.transform);
         chunkInstances.Add(chunkInstance);
         actualChunks++;
