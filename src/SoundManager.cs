@@ -55,7 +55,7 @@ public class SoundManager : MonoBehaviour
 
     public void PlayOnce(string snd)
     {
-        sourceOther.PlayOneShot(getAudioSourceFromName(snd));
+        sourceOther.PlayOneShot(getAudioClipFromName(snd));
     }
 
     public void LoopMusic(string snd)
@@ -96,7 +96,7 @@ public class SoundManager : MonoBehaviour
         }
     }
 
-    private AudioClip getAudioSourceFromName(string name)
+    private AudioClip getAudioClipFromName(string name)
     {
         switch (name)
         {
