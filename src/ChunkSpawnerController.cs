@@ -156,16 +156,16 @@ public class ChunkSpawnerController : MonoBehaviour
                     default:
                         // Level strings are 1-based numbers; a value that does not parse or lies
                         // outside 1 to 12 throws here.
-                        int level_number = int.Parse(level) - 1;
+                        int levelIndex = int.Parse(level) - 1;
                         // Check, to not spawn repeated chunks
-                        if (actualChunks <= chunksLevels[level_number].Length)
+                        if (actualChunks <= chunksLevels[levelIndex].Length)
                         {
                             // Chunk slot i takes the level entry at i - 1, because slot 0 is the
                             // start chunk.
-                            spawnNonRandomChunk(actualChunks, chunksLevels[level_number][actualChunks - 1]);
+                            spawnNonRandomChunk(actualChunks, chunksLevels[levelIndex][actualChunks - 1]);
                         }
                         // Check, if is the last chunk, spawn the end one
-                        if (actualChunks == chunksLevels[level_number].Length + 1)
+                        if (actualChunks == chunksLevels[levelIndex].Length + 1)
                         {
                             spawnEndChunk(actualChunks);
                         }
