@@ -80,8 +80,7 @@ public class UIController : MonoBehaviour
 
     public void NextLevel()
     {
-    		string i = PlayerPrefs.GetString("level");
-    		int num = int.Parse(i);
+    		int num = int.Parse(PlayerPrefs.GetString("level"));
 
     		// Stops advancing at 12, so NextLevel on level 12 reloads level 12. A missing or
     		// non-numeric "level" key makes int.Parse throw before any scene loads.
