@@ -294,11 +294,11 @@ public class PlayerController : MonoBehaviour
 
     private void endRace() {
         Global.Instance.raceEnded = true;
-        raceCalculText.text = string.Empty +collectibleCount + " coins : - "+ timeToText(0.1f * collectibleCount);
+        raceCalculText.text = collectibleCount + " coins : - "+ timeToText(0.1f * collectibleCount);
         // Each coin takes 0.1 s off; 25 coins over 62.00 s gives 59.50 s. The medal check uses
         // this time, but the logged min/sec/ms below use the raw raceTime.
         float raceFinalTime = raceTime - collectibleCount * 0.1f;
-        raceFinalText.text = string.Empty + timeToText(raceFinalTime);
+        raceFinalText.text = timeToText(raceFinalTime);
 
         string level = PlayerPrefs.GetString("level");
         // The saved best medal is 0 when no key exists yet; it is read before being updated so the
@@ -371,7 +371,7 @@ public class PlayerController : MonoBehaviour
             {"min", minute },
             {"sec", seconde  },
             {"ms", ms },
-            {"time", string.Empty + minute.ToString("00") + ":" + seconde.ToString("00") + ":" + ms.ToString("00") },
+            {"time", minute.ToString("00") + ":" + seconde.ToString("00") + ":" + ms.ToString("00") },
             {"previous medal", string.Empty + oldMedal},
             {"new medal", string.Empty + PlayerPrefs.GetInt("level" + level)},
         });
@@ -430,7 +430,7 @@ public class PlayerController : MonoBehaviour
         // such as when coin bonuses exceed race time, give negative fields.
         int ms = (int)((time - 60 * minute - seconde )* 100);
 
-        return string.Empty + minute.ToString("00") + ":" + seconde.ToString("00") + ":" + ms.ToString("00");
+        return minute.ToString("00") + ":" + seconde.ToString("00") + ":" + ms.ToString("00");
     }
 
     //trigger of the player for animations, speed boost ..
@@ -490,7 +490,7 @@ public class PlayerController : MonoBehaviour
             case "Collectible":
                 collectibleCount++;
                 SoundManager.Instance.PlayOnce("Coin");
-                Destroy(obj.gameObject);
+                Destroy(obj);
 
                 break;
 
